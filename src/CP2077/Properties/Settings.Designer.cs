@@ -1,4 +1,4 @@
-namespace Garnorex.Reporter.TW3NG.Properties {
+namespace Garnorex.Reporter.CP2077.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
@@ -10,6 +10,15 @@ namespace Garnorex.Reporter.TW3NG.Properties {
         public static Settings Default {
             get {
                 return defaultInstance;
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:47321/upload-requests")]
+        public string UploadRequestServiceUrl {
+            get {
+                return ((string)(this["UploadRequestServiceUrl"]));
             }
         }
     }

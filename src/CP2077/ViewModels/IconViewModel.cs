@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace Garnorex.Reporter.TW3NG.ViewModels {
+namespace Garnorex.Reporter.CP2077.ViewModels {
     public class IconViewModel : INotifyPropertyChanged {
         private IIconGlyphViewModel _icon;
 

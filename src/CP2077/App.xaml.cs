@@ -1,4 +1,4 @@
-namespace Garnorex.Reporter.TW3NG {
+namespace Garnorex.Reporter.CP2077 {
     using System;
     using System.ComponentModel;
     using System.IO;
@@ -9,11 +9,11 @@ namespace Garnorex.Reporter.TW3NG {
 
     using Logging;
 
-    using Garnorex.Reporter.TW3NG.Cleanup;
-    using Garnorex.Reporter.TW3NG.Controls;
-    using Garnorex.Reporter.TW3NG.Preparation;
-    using Garnorex.Reporter.TW3NG.Upload;
-    using Garnorex.Reporter.TW3NG.ViewModels;
+    using Garnorex.Reporter.CP2077.Cleanup;
+    using Garnorex.Reporter.CP2077.Controls;
+    using Garnorex.Reporter.CP2077.Preparation;
+    using Garnorex.Reporter.CP2077.Upload;
+    using Garnorex.Reporter.CP2077.ViewModels;
 
     /// <summary>
     ///     Interaction logic for App.xaml
