@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using Garnorex.Reporter.CP2077.Cleanup;
+using Garnorex.Reporter.CP2077.Logging;
 using Garnorex.Reporter.CP2077.Preparation;
 using Xunit;
 
@@ -70,6 +72,29 @@ namespace Garnorex.Reporter.CP2077.Tests
             Assert.False(Directory.Exists(old.FullName));
             Assert.True(Directory.Exists(fresh.FullName));
             Assert.True(File.Exists(looseFile));
+        }
+
+        [Fact]
+        public void Loggers_on_different_threads_write_whole_lines_to_the_shared_log()
+        {
+            TestLocalAppData.EmptyReportQueue();
+            var messages = Enumerable.Range(0, 8).Select(thread => new string((char) ('a' + thread), 100)).ToArray();
+
+            Parallel.ForEach(messages, message =>
+            {
+                var logger = LogManager.GetLogger(typeof(PreparationTests));
+                for (var line = 0; line < 500; line++)
+                {
+                    logger.Info(message);
+                }
+            });
+
+            using (var reader = new StreamReader(new FileStream(
+                WellKnownPaths.CrashReporterLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                var lines = reader.ReadToEnd().Split('\n');
+                Assert.All(messages, message => Assert.Equal(500, lines.Count(line => line.EndsWith("|" + message))));
+            }
         }
 
         private static string Sha256(string path)

@@ -14,12 +14,12 @@ namespace Garnorex.Reporter.CP2077.Logging
     {
         private readonly string _loggerName;
         /// <summary>
-        /// The writer is static and shared by all loggers, but each logger locks its own _lock, so
-        /// loggers on different threads are not serialized against one another.
+        /// The writer is static and shared by all loggers, and so is the _lock that guards it, so
+        /// loggers on different threads are serialized against one another.
         /// </summary>
         private static TextWriter _textWriter;
         private FileStream _logStream;
-        private readonly object _lock = new object();
+        private static readonly object _lock = new object();
 
         public Logger(string loggerName)
         {

@@ -226,32 +226,40 @@ namespace Garnorex.Reporter.CP2077.Preparation
         {
             // Keyed by the partition reference. ToDictionary throws if the same partition appears
             // twice, and that exception aborts the Drives section.
-            var diskDriveToDiskPartition = new ManagementObjectSearcher(
-                    "select Antecedent, Dependent from Win32_DiskDriveToDiskPartition")
-                .Get()
-                .OfType<ManagementObject>()
-                .Select(o =>
-                    new
-                    {
-                        Antecedent = (string)o.Properties["Antecedent"].Value,
-                        Dependent = (string)o.Properties["Dependent"].Value
-                    })
-                .ToDictionary(o => o.Dependent, o => o.Antecedent);
+            Dictionary<string, string> diskDriveToDiskPartition;
+            using (var searcher = new ManagementObjectSearcher(
+                    "select Antecedent, Dependent from Win32_DiskDriveToDiskPartition"))
+            using (var collection = searcher.Get())
+            {
+                diskDriveToDiskPartition = collection
+                    .OfType<ManagementObject>()
+                    .Select(o =>
+                        new
+                        {
+                            Antecedent = (string)o.Properties["Antecedent"].Value,
+                            Dependent = (string)o.Properties["Dependent"].Value
+                        })
+                    .ToDictionary(o => o.Dependent, o => o.Antecedent);
+            }
 
             // converts: "DeviceID=\"\\\\.\\PHYSICALDRIVE0\"" to "\\\\.\\PHYSICALDRIVE0" (later to "\\.\PHYSICALDRIVE0")
-            var logicalDiskToDiskDrive = new ManagementObjectSearcher(
-                    "select Antecedent, Dependent from Win32_LogicalDiskToPartition")
-                .Get()
-                .OfType<ManagementObject>()
-                .Select(o =>
-                    new
-                    {
-                        Antecedent = (string)o.Properties["Antecedent"].Value,
-                        Dependent = (string)o.Properties["Dependent"].Value
-                    })
-                .ToList()
-                .ToDictionary(o => o.Dependent.Split('=')[1].Trim('"'),
-                    o => diskDriveToDiskPartition[o.Antecedent].Split('=')[1].Trim('"').Replace(@"\\", @"\"));
+            Dictionary<string, string> logicalDiskToDiskDrive;
+            using (var searcher = new ManagementObjectSearcher(
+                    "select Antecedent, Dependent from Win32_LogicalDiskToPartition"))
+            using (var collection = searcher.Get())
+            {
+                logicalDiskToDiskDrive = collection
+                    .OfType<ManagementObject>()
+                    .Select(o =>
+                        new
+                        {
+                            Antecedent = (string)o.Properties["Antecedent"].Value,
+                            Dependent = (string)o.Properties["Dependent"].Value
+                        })
+                    .ToList()
+                    .ToDictionary(o => o.Dependent.Split('=')[1].Trim('"'),
+                        o => diskDriveToDiskPartition[o.Antecedent].Split('=')[1].Trim('"').Replace(@"\\", @"\"));
+            }
 
             return logicalDiskToDiskDrive;
         }
