@@ -148,7 +148,7 @@ namespace Garnorex.Reporter.CP2077.Preparation
                 using (Benchmark.Start("Win32_DiskDrive", performanceDict))
                 {
                     sysInfo.DiskDrives =
-                        WmiQuery<WmiWin32DiskDrive>(cols => $"select {cols} from Win32_DiskDrive").ToList();
+                        WmiQuery<WmiWin32DiskDrive>(cols => $"select {cols} from Win32_DiskDrive");
                 }
             }
             catch (Exception exception)
@@ -166,7 +166,7 @@ namespace Garnorex.Reporter.CP2077.Preparation
                     sysInfo.PhysicalDisks =
                         WmiQuery<WmiMSFTPhysicalDisk>(
                             cols => $"select {cols} from MSFT_PhysicalDisk",
-                            new ManagementScope(@"\\.\root\microsoft\windows\storage")).ToList();
+                            new ManagementScope(@"\\.\root\microsoft\windows\storage"));
                 }
             }
             catch (Exception exception)
@@ -256,7 +256,6 @@ namespace Garnorex.Reporter.CP2077.Preparation
                             Antecedent = (string)o.Properties["Antecedent"].Value,
                             Dependent = (string)o.Properties["Dependent"].Value
                         })
-                    .ToList()
                     .ToDictionary(o => o.Dependent.Split('=')[1].Trim('"'),
                         o => diskDriveToDiskPartition[o.Antecedent].Split('=')[1].Trim('"').Replace(@"\\", @"\"));
             }
@@ -297,7 +296,7 @@ namespace Garnorex.Reporter.CP2077.Preparation
                     {
                         // This happens when WMI returns columns the type does not declare, such as
                         // system properties.
-                        Logger.Warn($"Could not find property '{targetObject.GetType().FullName}.{property.Name}'.");
+                        Logger.Warn($"Could not find property '{type.FullName}.{property.Name}'.");
                     }
                 }
                 catch (Exception exception)
