@@ -107,9 +107,9 @@ namespace Garnorex.Reporter.CP2077 {
                 
                 try {
                     // Send data
-                    PreSignedUploadRequestServiceOptions distributionOptions = new PreSignedUploadRequestServiceOptions();
-                    IPreSignedUploadRequestService distributionService = new PreSignedUploadRequestService(distributionOptions);
-                    ReportSender.SendReport(report, distributionService);
+                    PreSignedUploadRequestServiceOptions uploadRequestServiceOptions = new PreSignedUploadRequestServiceOptions();
+                    IPreSignedUploadRequestService uploadRequestService = new PreSignedUploadRequestService(uploadRequestServiceOptions);
+                    ReportSender.SendReport(report, uploadRequestService);
 
                     // Exit code 0 only after SendReport returns without throwing; this mode never
                     // creates a window.
@@ -155,9 +155,9 @@ namespace Garnorex.Reporter.CP2077 {
             worker.DoWork += (o, args) => {
                 try {
                     // Send data
-                    PreSignedUploadRequestServiceOptions distributionOptions = new PreSignedUploadRequestServiceOptions();
-                    IPreSignedUploadRequestService distributionService = new PreSignedUploadRequestService(distributionOptions);
-                    ReportSender.SendReport(report, distributionService);
+                    PreSignedUploadRequestServiceOptions uploadRequestServiceOptions = new PreSignedUploadRequestServiceOptions();
+                    IPreSignedUploadRequestService uploadRequestService = new PreSignedUploadRequestService(uploadRequestServiceOptions);
+                    ReportSender.SendReport(report, uploadRequestService);
                 }
                 catch (Exception ex) {
                     // It's not THAT important if this fails,

@@ -17,7 +17,7 @@ namespace Garnorex.Reporter.CP2077.Controls
         /// <summary>
         /// Registered under the name "IconSymbol" to match the CLR wrapper below.
         /// </summary>
-        public static readonly DependencyProperty IconProperty = DependencyProperty.Register(
+        public static readonly DependencyProperty IconSymbolProperty = DependencyProperty.Register(
             nameof(IconSymbol),
             typeof(IconSymbol),
             typeof(Icon),
@@ -25,7 +25,7 @@ namespace Garnorex.Reporter.CP2077.Controls
             {
                 // The callback runs only when the value changes, so the default Empty never
                 // reaches it.
-                var value = (Icon) o;
+                var icon = (Icon) o;
                 var iconEnum = (IconSymbol) args.NewValue;
 
                 ViewModels.IIconGlyphViewModel iconViewModel;
@@ -53,7 +53,7 @@ namespace Garnorex.Reporter.CP2077.Controls
 
                 // Swapping the glyph view model on the shared IconViewModel is what changes the
                 // displayed glyph.
-                value.ViewModel.Icon = iconViewModel;
+                icon.ViewModel.Icon = iconViewModel;
             }));
 
         /// <summary>
@@ -81,8 +81,8 @@ namespace Garnorex.Reporter.CP2077.Controls
 
         public IconSymbol IconSymbol
         {
-            get => (IconSymbol) GetValue(IconProperty);
-            set => SetValue(IconProperty, value);
+            get => (IconSymbol) GetValue(IconSymbolProperty);
+            set => SetValue(IconSymbolProperty, value);
         }
 
         public TextAlignment TextAlignment
